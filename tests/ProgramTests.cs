@@ -94,7 +94,8 @@ public class ProgramTests : IDisposable
     [Fact]
     public void DroppedPictureIsShownAndWrittenAsText()
     {
-        Drop(Picture("p.png", P));
+        string p = Picture("p.png", P);
+        Drop(p);
         Assert.Equal(PText, OutputText);
         Assert.Equal(new Size(3, 2), form.Controls.OfType<PictureBox>().Single().Image.Size);
         Assert.Equal("", Warning.Text);
@@ -104,7 +105,7 @@ public class ProgramTests : IDisposable
         Drop(Picture("narrow.png", new Color[1, 19]));
         Assert.Equal("", Warning.Text);
 
-        Drop(Picture("p.png", P));
+        Drop(p);
         string notImage = Path.Combine(folder, "note.png");
         File.WriteAllText(notImage, "not a picture");
         Assert.Equal(new[] { ": Неможливо завантажити зображення." }, Boxes(() => Drop(notImage)));
