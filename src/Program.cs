@@ -108,8 +108,10 @@ class Program : Form
         Button btnCopy = new Button { Text = "Копіювати", Width = 120 };
         btnCopy.Click += (sender, e) =>
         {
-            // The whole output, including the final colour reset, is copied.
-            Clipboard.SetText(outputBox.Text);
+            // The whole output, including the final colour reset, is copied. Before any picture
+            // there is nothing to copy, and the clipboard takes no empty text.
+            if (outputBox.Text.Length > 0)
+                Clipboard.SetText(outputBox.Text);
         };
         controlPanel.Controls.Add(btnCopy);
 
@@ -173,7 +175,9 @@ class Program : Form
 
             // A separate copy is kept so later filters work on the loaded pixels rather than on
             // the bitmap object read from the file.
+            originalImage?.Dispose();
             originalImage = new Bitmap(bmp);
+            bmp.Dispose();
             DisplayImageAndConvert(originalImage, TransformationType.None);
         }
     }
@@ -181,7 +185,9 @@ class Program : Form
     private void DisplayImageAndConvert(Bitmap bmp, TransformationType currentTransformation)
     {
         // The preview gets its own copy, so drawing it never shares the bitmap being converted.
+        Image previousImage = pictureBox.Image;
         pictureBox.Image = new Bitmap(bmp);
+        previousImage?.Dispose();
 
         // The limit of 19 matches the width recommended in the on-screen instructions.
         if (bmp.Width > 19)
@@ -279,6 +285,7 @@ class Program : Form
         }
 
         DisplayImageAndConvert(transformed, type);
+        transformed.Dispose();
     }
 
     private string ConvertImageToText(Bitmap bmp, TransformationType transformationType)

@@ -172,6 +172,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void CopyPutsTheTextOnTheClipboard()
     {
+        ButtonOf("Копіювати").PerformClick();
         Drop(Picture("p.png", P));
         ButtonOf("Копіювати").PerformClick();
         Assert.Equal(Output.Text, Clipboard.GetText());
