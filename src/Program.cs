@@ -79,9 +79,9 @@ class Program : Form
 
 
 
-        Button btnPorted = new Button { Text = "Псування", Width = 120 };
-        btnPorted.Click += (sender, e) => ApplyTransformation(TransformationType.Corrupted);
-        controlPanel.Controls.Add(btnPorted);
+        Button btnCorrupted = new Button { Text = "Псування", Width = 120 };
+        btnCorrupted.Click += (sender, e) => ApplyTransformation(TransformationType.Corrupted);
+        controlPanel.Controls.Add(btnCorrupted);
 
         controlPanel.Controls.Add(new Label
         {
